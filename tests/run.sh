@@ -33,6 +33,7 @@ rm "$rt/Unforge Launcher/Unforge Launcher.exe"
 launch exe-gone
 check "a folder without the exe is cleared" [ ! -e "$rt/kept" ]
 
+# A plain file as the data folder: creating the runtime folder fails.
 XDG_DATA_HOME=$tmp/want timeout 60 mono "$exe" & pid=$!
 check "error box shown" timeout 30 xdotool search --sync --name 'Unforge Launcher'
 xdotool key Return
