@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 internal static class UnforgeLauncherStub
@@ -95,11 +96,12 @@ internal static class UnforgeLauncherStub
         {
             if (i > 0) sb.Append(' ');
             var value = args[i] ?? "";
-            // Only arguments with a space or quote get wrapped, with inner quotes escaped: say
-            // "hi" becomes "say \"hi\"".
-            if (value.IndexOf(' ') >= 0 || value.IndexOf('"') >= 0)
+            // Only empty arguments and those with a space or quote get wrapped, with inner quotes
+            // escaped and the backslashes before a quote doubled: say "hi" becomes "say \"hi\"".
+            if (value.Length == 0 || value.IndexOf(' ') >= 0 || value.IndexOf('"') >= 0)
             {
-                sb.Append('"').Append(value.Replace("\"", "\\\"")).Append('"');
+                var escaped = Regex.Replace(value, @"(\\*)""", @"$1$1\""");
+                sb.Append('"').Append(Regex.Replace(escaped, @"(\\+)$", "$1$1")).Append('"');
             }
             else
             {
